@@ -41,12 +41,7 @@ namespace SharpSetup.Prerequisites
     {
         public PrerequisiteIdAttribute(string id, string name)
         {
-            Id = id;
-            Name = name;
         }
-
-        public string Id { get; private set; }
-        public string Name { get; private set; }
     }
 
     public class PrerequisiteConfiguration
