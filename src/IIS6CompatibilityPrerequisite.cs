@@ -101,17 +101,19 @@ namespace IISCompatibility
         {
             // The view is picked to match the OS bitness, so a 32-bit installer process on a
             // 64-bit system reads the native key instead of the redirected Wow6432Node copy.
-            RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, 
-                Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+            using (RegistryKey localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, 
+                Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32))
             // OpenSubKey returns null when the Components key is absent, which means no
             // compatibility part is installed, so the check reports false rather than throwing.
-            RegistryKey subKey = localKey.OpenSubKey(IIS6ComponentsSubKey);
-            if (subKey == null) return false;
-            // All three values must be nonzero; a missing value defaults to 0 and counts as not
-            // installed. Convert.ToBoolean treats any nonzero integer as true.
-            return Convert.ToBoolean(subKey.GetValue("Metabase", 0)) &&
-                Convert.ToBoolean(subKey.GetValue("WMICompatibility",0)) &&
-                Convert.ToBoolean(subKey.GetValue("LegacyScripts", 0));
+            using (RegistryKey subKey = localKey.OpenSubKey(IIS6ComponentsSubKey))
+            {
+                if (subKey == null) return false;
+                // All three values must be nonzero; a missing value defaults to 0 and counts as not
+                // installed. Convert.ToBoolean treats any nonzero integer as true.
+                return Convert.ToBoolean(subKey.GetValue("Metabase", 0)) &&
+                    Convert.ToBoolean(subKey.GetValue("WMICompatibility",0)) &&
+                    Convert.ToBoolean(subKey.GetValue("LegacyScripts", 0));
+            }
         }
 
         [Browsable(false)]
